@@ -290,7 +290,7 @@ public sealed class GlpiInventoryService : GlpiServiceBase, IGlpiInventoryServic
             }
 
             results.Add(new AssetSearchResult(
-                Itemtype: itemtype,
+                ItemType: itemtype,
                 Id: ReadInt(row, FieldId),
                 Name: ReadString(row, FieldName),
                 Serial: ReadString(row, serialId),

@@ -237,9 +237,9 @@ namespace Landelin.Glpi.Client.Services
         // repeated while paging.
         var payload = new SearchRequestPayload(
             criteria,
-            fieldSort: ColonnaId,
-            sort: "ASC",
-            displayFields: BulkTicketDisplayFields,
+            sort: ColonnaId,
+            order: "ASC",
+            forceDisplay: BulkTicketDisplayFields,
             range: $"{first}-{last}");
 
         var response = await Client.PostAsync<SearchRequestPayload, SearchResponseModel<TicketSearchResponseDetailModel>>(
@@ -367,11 +367,11 @@ namespace Landelin.Glpi.Client.Services
 
           var request = new TicketValidationCreateRequest(
               new TicketValidationCreateInputRequest(
-                  TicketUsersId: user.Id,
+                  UserIdValidate: user.Id,
                   TicketId: ticketId,
-                  Submission: DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"),
+                  SubmissionDate: DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"),
                   Status: 2,
-                  Comment: "In attesa di validazione"));
+                  CommentValidation: "In attesa di validazione"));
 
           var response = await Client.PostAsync<TicketValidationCreateRequest, GLPIGenericResponseModel>(
               $"Ticket/{ticketId}/TicketValidation",
@@ -405,17 +405,17 @@ namespace Landelin.Glpi.Client.Services
       var request = new UserCreateRequest(
           new UserCreateInputRequest(
               Name: username,
-              Password: string.Empty,
-              PasswordSecond: string.Empty,
-              FirstLogin: string.Empty,
-              AuthMethods: "1",
-              AuthLdap: 0,
-              IsActive: 1,
-              ProfilesId: 3));
+              Mobile: string.Empty,
+              Realname: string.Empty,
+              Firstname: string.Empty,
+              IsActive: "1",
+              UsercategoriesId: 0,
+              AuthsId: 0,
+              Authtype: 1));
 
       // After a successful create the user is read again to get the id assigned by GLPI. A failed
       // create yields null, and the caller skips the validator.
-      return await _userService.CreateUserAsync(request, username + "pridalin.example", cancellationToken).ConfigureAwait(false)
+      return await _userService.CreateUserAsync(request, username + "@pridalin.example", cancellationToken).ConfigureAwait(false)
           ? await _userService.GetUserAsync(username, cancellationToken).ConfigureAwait(false)
           : null;
     }

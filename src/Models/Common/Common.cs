@@ -40,3 +40,31 @@ public record CriteriaModel(
     [property: JsonPropertyName("field")] string field,
     [property: JsonPropertyName("searchtype")] string searchtype,
     [property: JsonPropertyName("value")] string value);
+
+/// <summary>
+/// GLPI's answer to a POST: the id of the new item and its message; id -1 marks a rejection.
+/// </summary>
+public class GLPIGenericResponseModel
+{
+    [JsonPropertyName("id")]
+    public int Id { get; set; }
+
+    [JsonPropertyName("message")]
+    public string? Message { get; set; }
+}
+
+/// <summary>
+/// Search result whose rows are read from "data"; Data is never null, so callers use it directly.
+/// </summary>
+public class SearchEntityResult<T>
+{
+    [JsonPropertyName("data")]
+    public List<T> Data { get; set; } = [];
+}
+
+/// <summary>
+/// A related resource of an item, as listed in its "links".
+/// </summary>
+public record Link(
+    [property: JsonPropertyName("rel")] string Rel,
+    [property: JsonPropertyName("href")] string Href);
