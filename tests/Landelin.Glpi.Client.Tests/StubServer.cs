@@ -58,6 +58,10 @@ public abstract class GlpiTest(StubServer server) : IDisposable
     protected async Task<int> PostAsync(string itemtype, object input) =>
         (await Get<GlpiHttpClient>().PostAsync<object, GLPIGenericResponseModel>(itemtype, new { input }))!.Id;
 
+    /// <summary>Posts several items in one call; the ids they were given.</summary>
+    protected async Task<List<int>> PostAllAsync(string itemtype, params object[] inputs) =>
+        [.. (await Get<GlpiHttpClient>().PostAsync<object, List<GLPIGenericResponseModel>>(itemtype, new { input = inputs }))!.Select(r => r.Id)];
+
     protected async Task<List<T>> GetAsync<T>(string path) => (await Get<GlpiHttpClient>().GetAsync<List<T>>(path))!;
 
     public void Dispose() => Provider.Dispose();
