@@ -79,7 +79,7 @@ public class InventoryTests(StubServer server) : GlpiTest(server)
         Assert.Single(await GetAsync<object>($"Computer/{pc}/PluginFieldsComputerextra"));
 
         var letti = await fields.GetFieldsAsync("Computer", pc, ["colorefield", "NAME", "inesistente"]);
-        Assert.Equal(["blu", "PC-rosso", null], new[] { letti["colorefield"], letti["NAME"], letti["inesistente"] });
+        Assert.Equal(new[] { "blu", "PC-rosso", null }, new[] { letti["colorefield"], letti["NAME"], letti["inesistente"] });
         Assert.Null((await fields.GetFieldsAsync("Computer", 999999, ["colorefield"]))["colorefield"]);
         Assert.False(await fields.SetFieldsAsync("Computer", 999999, new Dictionary<string, object> { ["name"] = "x" }));
 

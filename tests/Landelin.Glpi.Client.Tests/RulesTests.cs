@@ -5,6 +5,7 @@ using Landelin.Glpi.Client.Models.Dropdowns;
 using Landelin.Glpi.Client.Models.Tickets;
 using Landelin.Glpi.Client.Models.Users;
 using Landelin.Glpi.Client.Search;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Landelin.Glpi.Client.Tests;
 
@@ -113,6 +114,37 @@ public class RulesTests
         Assert.Throws<ArgumentOutOfRangeException>(() => GlpiSearchQuery.For("User").Range(-1, 3));
         Assert.Throws<ArgumentOutOfRangeException>(() => GlpiSearchQuery.For("User").Range(5, 4));
         Assert.Throws<ArgumentException>(() => GlpiSearchQuery.For(" "));
+    }
+
+    [Fact]
+    public async Task Catalog_prefers_uid_then_field_then_uid_suffix_then_name()
+    {
+        var options = new Dictionary<string, string>
+        {
+            ["1"] = """{"name": "serial", "uid": "T.a", "field": "b"}""",
+            ["2"] = """{"name": "x", "uid": "T.Sub.serial", "field": "c"}""",
+            ["3"] = """{"name": "y", "uid": "T.d", "field": "serial"}""",
+            ["4"] = """{"name": "z", "uid": "serial", "field": "e"}""",
+        };
+        var catalog = new GlpiSearchOptionCatalog(new ListSearchOptions(options), NullLogger<GlpiSearchOptionCatalog>.Instance);
+        foreach (var expected in new[] { 4, 3, 2, 1 })
+        {
+            Assert.Equal(expected, (await catalog.FindAsync("T", "SERIAL"))!.Id);
+            options.Remove(expected.ToString());
+            catalog.Invalidate();
+        }
+    }
+
+    /// <summary>Answers listSearchOptions with the options it holds at the time of the call.</summary>
+    private sealed class ListSearchOptions(Dictionary<string, string> options) : DelegatingHandler, IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => new(this, disposeHandler: false) { BaseAddress = new Uri("http://glpi/") };
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK)
+            {
+                Content = new StringContent("{\"common\": \"x\"" + string.Concat(options.Select(o => $", \"{o.Key}\": {o.Value}")) + "}"),
+            });
     }
 
     [Theory]

@@ -18,7 +18,8 @@ public class SimcardTests(StubServer server) : GlpiTest(server)
         await PostAsync("Item_DeviceSimcard", new { itemtype = "Phone", items_id = telefono, lines_id = linea, is_deleted = 1 });
 
         Assert.Equal(2, (await Sim.GetForItemAsync("Phone", telefono)).Count);
-        Assert.Equal((iccid, linea), ((await Sim.GetAsync(sim.Id)).Serial, (await Sim.GetAsync(sim.Id)).LineId));
+        var letta = await Sim.GetAsync(sim.Id);
+        Assert.Equal((iccid, linea), (letta.Serial, letta.LineId));
         Assert.True(await Sim.UpdateAsync(new SimcardInput { Id = sim.Id, Puk = "99999999" }));
         var segreti = await Sim.GetSecretsAsync(sim.Id);
         Assert.Equal(new SimcardSecrets(sim.Id, "1234", null, "99999999", null), segreti);

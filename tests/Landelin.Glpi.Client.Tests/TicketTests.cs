@@ -1,5 +1,6 @@
 using System.Text.Json;
 using Landelin.Glpi.Client.Http;
+using Landelin.Glpi.Client.Models.Common;
 using Landelin.Glpi.Client.Models.Tickets;
 using Landelin.Glpi.Client.Services;
 
@@ -10,7 +11,7 @@ public class TicketTests(StubServer server) : GlpiTest(server)
 {
     private IGlpiTicketService Tickets => Get<IGlpiTicketService>();
 
-    private Task<Models.Common.GLPIGenericResponseModel> CreateAsync(TicketInput input) =>
+    private Task<GLPIGenericResponseModel> CreateAsync(TicketInput input) =>
         Tickets.CreateTicketAsync(new TicketCreateRequest { Input = input });
 
     [Fact]

@@ -53,7 +53,7 @@ public class UserTests(StubServer server) : GlpiTest(server)
 
         Assert.True(await Users.EditUserAsync(new UserEditRoot { Input = new UserEditInput { Id = utente.Id, Firstname = "Annalisa" } }));
         var modificato = (await Users.GetUserByIdAsync(utente.Id))!;
-        Assert.Equal(("Annalisa", "Bianchi", "3331234567"), (modificato.Firstname, modificato.Realname, (string)modificato.Mobile.ToString()!));
+        Assert.Equal(("Annalisa", "Bianchi", "3331234567"), (modificato.Firstname, modificato.Realname, modificato.Mobile.ToString()));
         Assert.False(await Users.EditUserAsync(new UserEditRoot { Input = new UserEditInput { Id = 999999, Firstname = "x" } }));
     }
 }
