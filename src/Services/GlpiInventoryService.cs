@@ -160,18 +160,29 @@ public sealed class GlpiInventoryService : GlpiServiceBase, IGlpiInventoryServic
         foreach (string itemtype in itemtypes)
         {
             // Each search runs inside its own fallback, so a type whose query fails contributes an
-            // empty list instead of aborting the remaining types.
-            IReadOnlyList<AssetSearchResult> bySerial = await this.OrFallbackAsync(
-                    () => SearchBySerialAsync(itemtype, code, cancellationToken),
-                    Array.Empty<AssetSearchResult>(),
-                    $"Ricerca per seriale su {itemtype}")
-                .ConfigureAwait(false);
+            // empty list instead of aborting the remaining types; a type without the serial or
+            // otherserial searchoption is logged and skipped.
+            IReadOnlyList<AssetSearchResult> bySerial;
+            IReadOnlyList<AssetSearchResult> byOtherSerial;
+            try
+            {
+                bySerial = await this.OrFallbackAsync(
+                        () => SearchBySerialAsync(itemtype, code, cancellationToken),
+                        Array.Empty<AssetSearchResult>(),
+                        $"Ricerca per seriale su {itemtype}")
+                    .ConfigureAwait(false);
 
-            IReadOnlyList<AssetSearchResult> byOtherSerial = await this.OrFallbackAsync(
-                    () => SearchByOtherSerialAsync(itemtype, code, cancellationToken),
-                    Array.Empty<AssetSearchResult>(),
-                    $"Ricerca per numero di inventario su {itemtype}")
-                .ConfigureAwait(false);
+                byOtherSerial = await this.OrFallbackAsync(
+                        () => SearchByOtherSerialAsync(itemtype, code, cancellationToken),
+                        Array.Empty<AssetSearchResult>(),
+                        $"Ricerca per numero di inventario su {itemtype}")
+                    .ConfigureAwait(false);
+            }
+            catch (GlpiSearchOptionNotFoundException exception)
+            {
+                Logger.LogWarning(exception, "Ricerca per seriale su {Itemtype} saltata: searchoption mancante.", itemtype);
+                continue;
+            }
 
             // Results from different itemtypes are never deduplicated against each other, because
             // equal ids on different types are different assets.

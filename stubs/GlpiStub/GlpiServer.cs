@@ -68,7 +68,7 @@ public sealed class GlpiServer(string appToken, string userToken, string searchO
             ("POST", 2) when Is(first, "search") => Find(parts[1], FromBody(body!)),
             ("GET", 1) => List(first, request.Query),
             ("GET", 2) => Get(first, parts[1]) is { } item ? Results.Json(item) : Error(404, "ERROR_ITEM_NOT_FOUND", $"Nessun {first} con id {parts[1]}."),
-            ("GET", 3) => Results.Json(new JsonArray([.. Get(first, parts[1]) is { } parent ? Children(first, parent, parts[2]).Select(c => c.DeepClone()) : []])),
+            ("GET", 3) => Page(Get(first, parts[1]) is { } parent ? Children(first, parent, parts[2]) : [], request.Query["range"]),
             ("POST", 1) => Create(first, body?["input"]),
             ("POST", 3) => Create(parts[2], body?["input"]),
             ("PUT", 1) => Update(first, body?["input"]),
@@ -117,7 +117,7 @@ public sealed class GlpiServer(string appToken, string userToken, string searchO
 
         var (start, end) = Range(search.Range);
         var page = found.Skip(start).Take(end - start + 1).ToList();
-        var columns = new[] { 1, 2 }.Concat(search.Criteria.Select(c => c.Field)).Concat(search.Display).Distinct().Where(options.ContainsKey).ToList();
+        var columns = new[] { 1, 2 }.Concat(search.Criteria.Select(c => c.Field)).Concat(search.Display).Concat(search.Sort is { } shown ? [shown] : []).Distinct().Where(options.ContainsKey).ToList();
         var rows = new JsonArray();
         foreach (var item in page)
         {
@@ -147,13 +147,18 @@ public sealed class GlpiServer(string appToken, string userToken, string searchO
         return result ?? true;
     }
 
-    /// <summary>A dropdown column compares the linked id with equals and notequals, its name with contains.</summary>
+    /// <summary>
+    /// A dropdown column compares the linked id with equals and notequals, its name with contains;
+    /// a number column compares a numeric value for equality with contains too.
+    /// </summary>
     private bool Matches(string itemtype, JsonObject item, JsonObject option, Criterion criterion)
     {
         var text = Raw(itemtype, item, option);
         var key = Text(option["linkfield"]) is { } linkfield ? Text(item[linkfield]) : text;
         return criterion.SearchType.ToLowerInvariant() switch
         {
+            "contains" when Text(option["datatype"]) == "number" && decimal.TryParse(criterion.Value, CultureInfo.InvariantCulture, out _) =>
+                text is not null && ValueComparer.Instance.Compare(text, criterion.Value) == 0,
             "contains" => criterion.Value.Length == 0 || text?.Contains(criterion.Value, StringComparison.OrdinalIgnoreCase) == true,
             "equals" => string.Equals(key, criterion.Value, StringComparison.OrdinalIgnoreCase),
             "notequals" => !string.Equals(key, criterion.Value, StringComparison.OrdinalIgnoreCase),
@@ -185,10 +190,16 @@ public sealed class GlpiServer(string appToken, string userToken, string searchO
 
     private IResult List(string itemtype, IQueryCollection query)
     {
-        var (start, end) = Range(query["range"]);
         var filters = query.Where(q => q.Key.StartsWith("searchText[", StringComparison.Ordinal)).ToList();
         var items = Table(itemtype).Values
             .Where(item => filters.All(f => Text(item[f.Key["searchText[".Length..^1]])?.Contains(f.Value.ToString(), StringComparison.OrdinalIgnoreCase) == true));
+        return Page(items, query["range"]);
+    }
+
+    /// <summary>The items within range=a-b (default 0-49), as a JSON list.</summary>
+    private static IResult Page(IEnumerable<JsonObject> items, string? range)
+    {
+        var (start, end) = Range(range);
         return Results.Json(new JsonArray([.. items.Skip(start).Take(end - start + 1).Select(i => i.DeepClone())]));
     }
 

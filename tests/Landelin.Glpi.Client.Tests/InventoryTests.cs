@@ -48,6 +48,16 @@ public class InventoryTests(StubServer server) : GlpiTest(server)
     }
 
     [Fact]
+    public async Task A_type_without_serial_options_is_skipped_across_types()
+    {
+        var codice = Unique("C");
+        var pc = await PostAsync("Computer", new { name = "PC", serial = codice });
+
+        var ovunque = await Inventory.SearchAcrossTypesAsync(["ConsumableItem", GlpiItemType.Computer], codice);
+        Assert.Equal([("Computer", pc)], ovunque.Select(r => (r.ItemType, r.Id)));
+    }
+
+    [Fact]
     public async Task Items_are_linked_to_a_ticket_and_listed()
     {
         var ticket = await PostAsync("Ticket", new { name = "Guasto", content = "Non si accende" });

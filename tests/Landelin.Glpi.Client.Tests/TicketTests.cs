@@ -23,7 +23,11 @@ public class TicketTests(StubServer server) : GlpiTest(server)
 
         var perMail = Assert.Single((await Tickets.SearchTicketsAsync(mail))!.Data);
         Assert.Equal((creato.Id, "Stampante", TicketStatus.NEW, "Non stampa", mail), (perMail.Id, perMail.Title, perMail.Status, perMail.Content, perMail.RequesterEmail));
-        Assert.Equal(creato.Id, (await Tickets.SearchTicketByIdAsync(creato.Id))!.Id);
+        Assert.Equal(DateTime.Today, DateTime.Parse(perMail.CreationDate).Date);
+
+        // More than 50 ids hold "6" (6, 16, 60, ...): the search still finds ticket 6 itself.
+        await PostAllAsync("Ticket", [.. Enumerable.Range(0, 540).Select(i => new { name = "Riempitivo", content = "Riempitivo" })]);
+        Assert.Equal(6, (await Tickets.SearchTicketByIdAsync(6))!.Id);
 
         Assert.Contains(await Tickets.SearchAllTicketsAsync(DateTime.Today, DateTime.Today), t => t.Id == creato.Id);
         Assert.DoesNotContain(await Tickets.SearchAllTicketsAsync(DateTime.Today.AddDays(1)), t => t.Id == creato.Id);
@@ -46,8 +50,10 @@ public class TicketTests(StubServer server) : GlpiTest(server)
         var ticket = (await CreateAsync(new TicketInput { Name = "Rete", Content = "Lenta" })).Id;
         Assert.Null(await Tickets.GetLastUserAssignmentDateAsync(ticket));
         var tecnico = await PostAsync("User", new { name = Unique("tecnico") });
-        await Get<GlpiHttpClient>().PutAsync<object, object>("Ticket", new { input = new { id = ticket, _users_id_assign = tecnico } });
-        Assert.InRange((await Tickets.GetLastUserAssignmentDateAsync(ticket))!.Value, DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+        // 205 assignments: the log is read over two pages of 200, and the second, short one ends it.
+        await Get<GlpiHttpClient>().PutAsync<object, object>("Ticket", new { input = Enumerable.Repeat(new { id = ticket, _users_id_assign = tecnico }, 205) });
+        var ultima = await Tickets.GetLastUserAssignmentDateAsync(ticket, new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
+        Assert.InRange(ultima!.Value, DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
 
         Assert.True(await Tickets.AnswerFollowUpAsync(tecnico, ticket, "Risolto"));
         await PostAsync("ITILFollowup", new { itemtype = "Ticket", items_id = ticket, content = "Nota interna", is_private = 1 });
