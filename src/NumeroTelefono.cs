@@ -83,8 +83,9 @@ public static partial class NumeroTelefono
             }
 
             // Pieces split by spaces join up: "333 1234567 / 0742368011" gives 3331234567, then
-            // 0742368011.
-            cifre += conSenzaPrefisso;
+            // 0742368011; a prefix written as its own piece ("+39 333 1234567") is dropped from the
+            // joined digits.
+            cifre = SenzaPrefisso(cifre + conSenzaPrefisso);
 
             if (ECompleto(cifre))
             {

@@ -44,14 +44,15 @@ public sealed class GlpiSearchOptionCatalog : IGlpiSearchOptionCatalog
         }
 
         // The Lazy makes concurrent callers for the same itemtype share one load instead of each
-        // starting a request; the key is matched case-insensitively.
+        // starting a request; the key is matched case-insensitively. The shared load runs on no
+        // caller's token: each caller stops waiting on its own.
         var entry = _cache.GetOrAdd(
             itemtype,
             key => new Lazy<Task<IReadOnlyList<GlpiSearchOption>>>(
-                () => LoadAsync(key, cancellationToken)));
+                () => LoadAsync(key, CancellationToken.None)));
 
         // Failures are not cached: the entry is dropped so the next call retries the load.
-        return AwaitAndEvictOnFailureAsync(itemtype, entry);
+        return AwaitAndEvictOnFailureAsync(itemtype, entry, cancellationToken);
     }
 
     public async Task<GlpiSearchOption?> FindAsync(
@@ -107,17 +108,19 @@ public sealed class GlpiSearchOptionCatalog : IGlpiSearchOptionCatalog
 
     /// <summary>
     /// Every caller, not just the one that created the entry, goes through this, so any observer of
-    /// a failed load removes it.
+    /// a failed load removes it; a caller that stops waiting on its own token leaves the load to the
+    /// others.
     /// </summary>
     private async Task<IReadOnlyList<GlpiSearchOption>> AwaitAndEvictOnFailureAsync(
         string itemtype,
-        Lazy<Task<IReadOnlyList<GlpiSearchOption>>> entry)
+        Lazy<Task<IReadOnlyList<GlpiSearchOption>>> entry,
+        CancellationToken cancellationToken)
     {
         try
         {
-            return await entry.Value.ConfigureAwait(false);
+            return await entry.Value.WaitAsync(cancellationToken).ConfigureAwait(false);
         }
-        catch
+        catch when (entry.Value.IsFaulted || entry.Value.IsCanceled)
         {
             // Solo se la voce è ancora quella che ha fallito: senza il controllo sul valore
             // si rischierebbe di togliere una voce ricaricata nel frattempo da un'altra chiamata.

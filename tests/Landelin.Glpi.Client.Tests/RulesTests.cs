@@ -27,6 +27,7 @@ public class RulesTests
         Assert.Equal("3331234567", NumeroTelefono.Normalizza("+39 333 1234567"));
         Assert.Equal(["0742368011", "0742368012"], NumeroTelefono.Separa("0742368011/12")!);
         Assert.Equal(["3331234567", "0742368011"], NumeroTelefono.Separa("333 1234567 / 0742368011")!);
+        Assert.Equal(["3331234567", "0742368011"], NumeroTelefono.Separa("+39 333 1234567 / 0742368011")!);
         Assert.Null(NumeroTelefono.Normalizza("333 1234567 / 0742368011"));
         Assert.Null(NumeroTelefono.Separa("interno 12"));
         Assert.Null(NumeroTelefono.Separa("3331234567 / 123 45"));
