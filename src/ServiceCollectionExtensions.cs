@@ -45,11 +45,11 @@ public static class ServiceCollectionExtensions
 
         // Pipeline senza auto-login: usata SOLO da GlpiSessionProvider per InitSession
         // (niente loop: il suo handler non chiede token e riceve 401 grezzi).
-        services.AddHttpClient("glpi-session", ConfigureBaseClient);
+        services.AddHttpClient(GlpiClientNames.Session, ConfigureBaseClient);
 
         // Session handler sits outside the resilience handler, so every retried attempt reuses the
         // token already attached to the request.
-        services.AddHttpClient<GlpiHttpClient>("glpi", ConfigureBaseClient)
+        services.AddHttpClient<GlpiHttpClient>(GlpiClientNames.Api, ConfigureBaseClient)
             .AddHttpMessageHandler<GlpiSessionHandler>()
             .AddStandardResilienceHandler(); // retry/timeout/circuit-breaker (Polly via Microsoft.Extensions.Http.Resilience)
 

@@ -136,7 +136,7 @@ public sealed class GlpiSearchOptionCatalog : IGlpiSearchOptionCatalog
         CancellationToken cancellationToken)
     {
         // Uses the named "glpi" client, so base address and auth come from its registration.
-        var client = new GlpiHttpClient(_httpClientFactory.CreateClient("glpi"));
+        var client = new GlpiHttpClient(_httpClientFactory.CreateClient(GlpiClientNames.Api));
 
         var payload = await client
             .GetAsync<JsonElement>("listSearchOptions/" + Uri.EscapeDataString(itemtype), cancellationToken)

@@ -7,6 +7,8 @@ using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
+using Landelin.Glpi.Client.Http;
+
 namespace Landelin.Glpi.Client.Session;
 
 /// <summary>
@@ -89,8 +91,8 @@ public sealed class GlpiSessionProvider : IGlpiSessionProvider, IDisposable
         {
             using var client = CreateClient();
             using var request = new HttpRequestMessage(HttpMethod.Get, "killSession");
-            request.Headers.Add("App-Token", _options.Value.AppToken);
-            request.Headers.Add("Session-Token", current.Value);
+            request.Headers.Add(GlpiHeaders.AppToken, _options.Value.AppToken);
+            request.Headers.Add(GlpiHeaders.SessionToken, current.Value);
 
             using var response = await client.SendAsync(request, cancellationToken).ConfigureAwait(false);
             _logger.LogInformation("killSession GLPI: {StatusCode}", (int)response.StatusCode);
@@ -116,7 +118,7 @@ public sealed class GlpiSessionProvider : IGlpiSessionProvider, IDisposable
         // get_full_session asks the server for the full session data; only session_token is read
         // from it.
         using var request = new HttpRequestMessage(HttpMethod.Get, "initSession?get_full_session=true");
-        request.Headers.Add("App-Token", options.AppToken);
+        request.Headers.Add(GlpiHeaders.AppToken, options.AppToken);
         request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("user_token", options.UserToken);
 
         using var response = await client.SendAsync(request, cancellationToken).ConfigureAwait(false);
@@ -150,7 +152,7 @@ public sealed class GlpiSessionProvider : IGlpiSessionProvider, IDisposable
     /// Uses the pipeline without the session handler, so InitSession and killSession never ask for
     /// a token themselves.
     /// </summary>
-    private HttpClient CreateClient() => _httpClientFactory.CreateClient("glpi-session");
+    private HttpClient CreateClient() => _httpClientFactory.CreateClient(GlpiClientNames.Session);
 
     public void Dispose() => _gate.Dispose();
 }
