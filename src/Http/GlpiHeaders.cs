@@ -10,6 +10,6 @@ public static class GlpiHeaders
     /// <summary>Token applicazione, configurato in <c>GlpiOptions.AppToken</c>.</summary>
     public const string AppToken = "App-Token";
 
-    /// <summary>Token sessione, ottenuto da <c>GlpiOptions.InitEndpoint</c>.</summary>
+    /// <summary>Token sessione, ottenuto da <c>initSession</c>.</summary>
     public const string SessionToken = "Session-Token";
 }

@@ -7,7 +7,7 @@ namespace Landelin.Glpi.Client.Http;
 /// Wrapper espositivo dell'<see cref="HttpClient"/> per l'API GLPI: le chiamate restituiscono
 /// direttamente il modello tipizzato, oppure un'eccezione tipizzata in caso di errore.
 /// Gli header di sessione vengono aggiunti dall'handler di pipeline
-/// (<see cref="Microsoft.Extensions.DependencyInjection.GlpiServiceCollectionExtensions"/>),
+/// (<see cref="ServiceCollectionExtensions"/>),
 /// non da questo wrapper.
 /// </summary>
 public sealed class GlpiHttpClient

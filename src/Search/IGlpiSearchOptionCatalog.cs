@@ -17,7 +17,7 @@ public interface IGlpiSearchOptionCatalog
 
     /// <summary>
     /// ID dell'opzione di ricerca per <paramref name="itemtype"/> e <paramref name="key"/>.
-    /// Lancia <see cref="KeyNotFoundException"/> se il campo non esiste: mai indovinare un ID.
+    /// Lancia <see cref="GlpiSearchOptionNotFoundException"/> se il campo non esiste: mai indovinare un ID.
     /// </summary>
     Task<int> GetIdAsync(string itemtype, string key, CancellationToken cancellationToken = default);
 

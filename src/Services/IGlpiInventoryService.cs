@@ -10,15 +10,15 @@ public interface IGlpiInventoryService
 {
     /// <summary>
     /// Legge un item GLPI. <paramref name="itemtype"/> prende i valori di
-    /// <see cref="Assettype"/> (<see cref="Assettype.Computer"/>, <see cref="Assettype.Phone"/>,
-    /// <see cref="Assettype.Peripheral"/>).
+    /// <see cref="GlpiItemType"/> (<see cref="GlpiItemType.Computer"/>, <see cref="GlpiItemType.Phone"/>,
+    /// <see cref="GlpiItemType.Peripheral"/>).
     /// </summary>
     Task<AssetModel> GetAssetAsync(string itemtype, int id, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Crea un item GLPI (POST /{itemtype}). <paramref name="itemtype"/> prende i valori di
-    /// <see cref="Assettype"/> (<see cref="Assettype.Computer"/>, <see cref="Assettype.Phone"/>,
-    /// <see cref="Assettype.Peripheral"/>).
+    /// <see cref="GlpiItemType"/> (<see cref="GlpiItemType.Computer"/>, <see cref="GlpiItemType.Phone"/>,
+    /// <see cref="GlpiItemType.Peripheral"/>).
     /// </summary>
     Task<GLPIGenericResponseModel> CreateAssetAsync(string itemtype, AssetInput input, CancellationToken cancellationToken = default);
 

@@ -10,7 +10,7 @@ public interface IGlpiKnowbaseService
 {
     /// <summary>
     /// Legge il contenuto di una voce della Base di Conoscenza GLPI, incluso
-    /// <see cref="KnowbaseItemModel.answer"/>.
+    /// <see cref="KnowbaseItemModel.Answer"/>.
     /// </summary>
     Task<KnowbaseItemModel> GetKnowbaseItemAsync(int knowbaseItemId, CancellationToken cancellationToken = default);
 }
