@@ -22,10 +22,10 @@ namespace Landelin.Glpi.Client.Services
   public sealed class GlpiTicketService : GlpiServiceBase, IGlpiTicketService
   {
     /// <summary>Colonne del search engine mostrate per i ticket.</summary>
-    private static readonly List<int> TicketDisplayFields = [5, ColonnaStato, 17, 18, 19, 21, 45, 64, 72, 52];
+    private static readonly List<int> TicketDisplayFields = [FieldTechnician, ColonnaStato, 17, 18, 19, 21, 45, 64, 72, 52];
 
     /// <summary>Colonne della ricerca diretta più quelle aggiuntive usate da <see cref="SearchAllTicketsAsync"/>.</summary>
-    private static readonly List<int> BulkTicketDisplayFields = [.. TicketDisplayFields, 14, 15, 16, 8, 7];
+    private static readonly List<int> BulkTicketDisplayFields = [.. TicketDisplayFields, 14, FieldCreationDate, 16, 8, 7];
 
     /// <summary>Campi del search engine dei ticket usati nei criteri e nell'ordinamento.</summary>
     private const int FieldTicketId = 2;

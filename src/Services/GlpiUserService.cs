@@ -205,7 +205,7 @@ public sealed class GlpiUserService : GlpiServiceBase, IGlpiUserService
         var endpoint = GlpiSearchQuery.For("User")
             .Display(UserExtraFieldsDisplay.ToArray())
             .Range(0, massimo - 1)
-            .SortBy(2, SortOrder.Asc)
+            .SortBy(ColonnaId, SortOrder.Asc)
             .Build();
 
         var risposta = await Client.GetAsync<SearchResponseModel<UserSearchResponseDetailModel>>(endpoint, cancellationToken).ConfigureAwait(false);
@@ -232,8 +232,8 @@ public sealed class GlpiUserService : GlpiServiceBase, IGlpiUserService
         // i dati puntuali arrivano nella stessa risposta.
         var request = new SearchRequestPayload(
         [
-            new CriteriaModel("2", "equals", userId.ToString())
-        ], 2, "ASC", UserExtraFieldsDisplay);
+            new CriteriaModel(ColonnaId.ToString(), "equals", userId.ToString())
+        ], ColonnaId, "ASC", UserExtraFieldsDisplay);
 
         return Client.PostAsync<SearchRequestPayload, SearchResponseModel<UserSearchResponseDetailModel>>("search/User/", request, cancellationToken);
     }
@@ -243,8 +243,8 @@ public sealed class GlpiUserService : GlpiServiceBase, IGlpiUserService
         // Mi interessa l'utente di un username: dettaglio completo, con campi aggiuntivi
         var request = new SearchRequestPayload(
         [
-            new CriteriaModel("1", "equals", username)
-        ], 2, "ASC", UserExtraFieldsDisplay);
+            new CriteriaModel(ColonnaLogin.ToString(), "equals", username)
+        ], ColonnaId, "ASC", UserExtraFieldsDisplay);
 
         return Client.PostAsync<SearchRequestPayload, SearchResponseModel<UserSearchResponseDetailModel>>("search/User/", request, cancellationToken);
     }

@@ -16,5 +16,5 @@ public static class GlpiItemType
     /// Only the hardware kinds; the consumable and cartridge types are left out, so keep this list
     /// in step with the constants above.
     /// </summary>
-    public static readonly IReadOnlyList<string> Assets = ["Computer", "Monitor", "Peripheral", "Phone", "NetworkEquipment"];
+    public static readonly IReadOnlyList<string> Assets = [Computer, Monitor, Peripheral, Phone, NetworkEquipment];
 }
