@@ -70,7 +70,7 @@ public sealed class GlpiSessionHandler : DelegatingHandler
         {
             // The clone is disposed after its response is returned. The response stays owned by
             // the caller.
-            retry?.Dispose();
+            retry.Dispose();
         }
     }
 

@@ -142,7 +142,7 @@ public sealed class GlpiSearchOptionCatalog : IGlpiSearchOptionCatalog
             .GetAsync<JsonElement>("listSearchOptions/" + Uri.EscapeDataString(itemtype), cancellationToken)
             .ConfigureAwait(false);
 
-        var options = GlpiSearchOptionCatalog.Parse(payload);
+        var options = Parse(payload);
 
         _logger.LogInformation(
             "Caricate {Count} searchoption per {Itemtype}.",

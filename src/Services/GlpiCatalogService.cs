@@ -98,10 +98,10 @@ public sealed class GlpiCatalogService : GlpiServiceBase, IGlpiCatalogService
         return result;
     }
 
-    private Task<System.Collections.Generic.IReadOnlyList<DevicesSearchModel>> GetAllConsumableItemsAsync(CancellationToken cancellationToken) =>
-        OrFallbackAsync<System.Collections.Generic.IReadOnlyList<DevicesSearchModel>>(async () =>
-            await Client.GetAsync<System.Collections.Generic.List<DevicesSearchModel>>("ConsumableItem?range=0-1000", cancellationToken).ConfigureAwait(false)
-            ?? new System.Collections.Generic.List<DevicesSearchModel>(),
-            System.Array.Empty<DevicesSearchModel>(),
+    private Task<IReadOnlyList<DevicesSearchModel>> GetAllConsumableItemsAsync(CancellationToken cancellationToken) =>
+        OrFallbackAsync<IReadOnlyList<DevicesSearchModel>>(async () =>
+            await Client.GetAsync<List<DevicesSearchModel>>("ConsumableItem?range=0-1000", cancellationToken).ConfigureAwait(false)
+            ?? new List<DevicesSearchModel>(),
+            Array.Empty<DevicesSearchModel>(),
             "Lettura del catalogo ConsumableItem per le immagini");
 }

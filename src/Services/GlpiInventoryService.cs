@@ -166,13 +166,13 @@ public sealed class GlpiInventoryService : GlpiServiceBase, IGlpiInventoryServic
             IReadOnlyList<AssetSearchResult> byOtherSerial;
             try
             {
-                bySerial = await this.OrFallbackAsync(
+                bySerial = await OrFallbackAsync(
                         () => SearchBySerialAsync(itemtype, code, cancellationToken),
                         Array.Empty<AssetSearchResult>(),
                         $"Ricerca per seriale su {itemtype}")
                     .ConfigureAwait(false);
 
-                byOtherSerial = await this.OrFallbackAsync(
+                byOtherSerial = await OrFallbackAsync(
                         () => SearchByOtherSerialAsync(itemtype, code, cancellationToken),
                         Array.Empty<AssetSearchResult>(),
                         $"Ricerca per numero di inventario su {itemtype}")

@@ -24,6 +24,6 @@ public sealed class GlpiKnowbaseService : GlpiServiceBase, IGlpiKnowbaseService
             () => Client.GetAsync<KnowbaseItemModel>(
                 $"KnowbaseItem/{knowbaseItemId}",
                 cancellationToken),
-            (KnowbaseItemModel?)null,
+            null,
             $"Lettura dell'articolo KB {knowbaseItemId}");
 }

@@ -148,8 +148,7 @@ public sealed class GlpiUserService : GlpiServiceBase, IGlpiUserService
         }
 
         // Poi provvedo alla creazione della mail
-        var creazioneMailUtenteResponse = await CreateUserMailAsync(userMail, userCreatedResponse!.Id, cancellationToken).ConfigureAwait(false);
-        return creazioneMailUtenteResponse;
+        return await CreateUserMailAsync(userMail, userCreatedResponse!.Id, cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<bool> EditUserAsync(UserEditRoot user, CancellationToken cancellationToken = default)
@@ -259,9 +258,7 @@ public sealed class GlpiUserService : GlpiServiceBase, IGlpiUserService
         var request = new UserEmailCreateRequest(input);
 
         var response = await Client.PostAsync<UserEmailCreateRequest, GLPIGenericResponseModel>("UserEmail", request, cancellationToken).ConfigureAwait(false);
-        var ok = response?.Id > 0;
-
-        return ok;
+        return response?.Id > 0;
     }
 
     #endregion
