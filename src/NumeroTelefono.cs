@@ -68,24 +68,24 @@ public static partial class NumeroTelefono
         for (var i = 0; i < pezzi.Count; i++)
         {
             // Il pezzo senza prefisso internazionale.
-            var conSenzaPrefisso = SenzaPrefisso(pezzi[i]);
+            var pezzoSenzaPrefisso = SenzaPrefisso(pezzi[i]);
 
             // L'ultimo pezzo, più corto del numero precedente e non completo, ne sostituisce le ultime cifre
             // e dà un altro numero: "0742368011/12" porta anche 0742368012.
             if (i == pezzi.Count - 1 && cifre.Length == 0 && trovati.Count > 0 &&
-                conSenzaPrefisso.Length < trovati[^1].Length && !ECompleto(conSenzaPrefisso))
+                pezzoSenzaPrefisso.Length < trovati[^1].Length && !ECompleto(pezzoSenzaPrefisso))
             {
                 var precedente = trovati[^1];
                 // "0742368011/12": the previous number 0742368011 loses its last 2 digits, giving
                 // 07423680, then takes 12, giving 0742368012.
-                trovati.Add(precedente[..^conSenzaPrefisso.Length] + conSenzaPrefisso);
+                trovati.Add(precedente[..^pezzoSenzaPrefisso.Length] + pezzoSenzaPrefisso);
                 continue;
             }
 
             // Pieces split by spaces join up: "333 1234567 / 0742368011" gives 3331234567, then
             // 0742368011; a prefix written as its own piece ("+39 333 1234567") is dropped from the
             // joined digits.
-            cifre = SenzaPrefisso(cifre + conSenzaPrefisso);
+            cifre = SenzaPrefisso(cifre + pezzoSenzaPrefisso);
 
             if (ECompleto(cifre))
             {

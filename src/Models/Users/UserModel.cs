@@ -56,11 +56,11 @@ namespace Landelin.Glpi.Client.Models.Users
         {
             get
             {
-                string iniziale1 = Initiale(Firstname);
-                string iniziale2 = Initiale(Realname);
+                string iniziale1 = Iniziale(Firstname);
+                string iniziale2 = Iniziale(Realname);
                 // Name contributes two characters, so the result can still fill both letters when
                 // only Name is set.
-                string finto = Initiale(Name, 2);
+                string finto = Iniziale(Name, 2);
 
                 // The "IT" suffix guarantees at least two characters, so the [..2] slice never
                 // throws. For example, Firstname "mario" and Realname "rossi" give "MR". With only
@@ -74,16 +74,16 @@ namespace Landelin.Glpi.Client.Models.Users
         #endregion
         #region Proprietà di utilità
 
-        internal static string Initiale(string valore)
+        internal static string Iniziale(string valore)
         {
-            return Initiale(valore, 1);
+            return Iniziale(valore, 1);
         }
 
         /// <summary>
         /// Returns the first quante characters of the trimmed value, the whole trimmed value if it
         /// is shorter, and empty for null or whitespace.
         /// </summary>
-        internal static string Initiale(string valore, int quante)
+        internal static string Iniziale(string valore, int quante)
         {
             if (string.IsNullOrWhiteSpace(valore))
             { return string.Empty; }
